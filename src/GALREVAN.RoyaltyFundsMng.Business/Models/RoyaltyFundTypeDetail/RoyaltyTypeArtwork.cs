@@ -1,0 +1,6 @@
+namespace GALREVAN.RoyaltyFundsMng.Business.Models.RoyaltyFundTypeDetail
+{
+    public class RoyaltyTypeArtwork : RoyaltyTypeBase
+    {
+    }
+}

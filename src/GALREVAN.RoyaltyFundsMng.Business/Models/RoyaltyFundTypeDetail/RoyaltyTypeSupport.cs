@@ -1,0 +1,7 @@
+namespace GALREVAN.RoyaltyFundsMng.Business.Models.RoyaltyFundTypeDetail
+{
+
+    public class RoyaltyTypeSupport : RoyaltyTypeBase
+    {
+    }
+}

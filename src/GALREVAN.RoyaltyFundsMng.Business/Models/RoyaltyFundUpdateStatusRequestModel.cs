@@ -1,0 +1,10 @@
+using GALREVAN.Framework.Entities;
+using GALREVAN.Framework.Entities.Enums;
+
+namespace GALREVAN.RoyaltyFundsMng.Business.Models
+{
+    public class RoyaltyFundUpdateStatusRequestModel
+    {
+        public StatusEnum StatusObj { get; set; }
+    }
+}
