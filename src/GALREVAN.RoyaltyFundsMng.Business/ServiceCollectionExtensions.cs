@@ -30,7 +30,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business
             services.AddScoped<IRoyaltyFundService, RoyaltyFundService>();
             services.AddScoped<IExportRoyaltyFundService, ExportRoyaltyFundService>();
             services.AddScoped<IExportRoyaltyFundDetailService, ExportRoyaltyFundDetailService>();
-            services.AddScoped<IImportRoyaltyStandardService, ImportRoyaltyStandardService>();
+            services.AddScoped<IImportRoyaltyStandardService, ImportRoyaltyStandardService.ImportRoyaltyStandardService>();
             services.AddScoped<IRoyaltyFundDetailService, RoyaltyFundDetailService>();
             services.AddScoped<IRoyaltyFundDetailRepository, RoyaltyFundDetailRepository>();
             services.AddScoped<IRoyaltyFundModelFactory, RoyaltyFundModelFactory>();

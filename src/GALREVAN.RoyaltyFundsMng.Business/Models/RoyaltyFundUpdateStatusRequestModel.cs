@@ -1,4 +1,3 @@
-using GALREVAN.Framework.Entities;
 using GALREVAN.Framework.Entities.Enums;
 
 namespace GALREVAN.RoyaltyFundsMng.Business.Models

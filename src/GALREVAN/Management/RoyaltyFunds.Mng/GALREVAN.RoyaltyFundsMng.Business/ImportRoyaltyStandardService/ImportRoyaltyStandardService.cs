@@ -36,7 +36,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ImportRoyaltyStandardService
             var categories = await ReadExcelFile(applicationId, filePath, categoryType);
             foreach (var x in categories)
             {
-                var actorId = Constants.UserConstants.InternalSystemUserId;
+                var actorId = UserConstants.InternalSystemUserId;
                 await _categoryService.UpdateAsync(applicationId, categoryType, x.Id, x, actorId);
             }
 
