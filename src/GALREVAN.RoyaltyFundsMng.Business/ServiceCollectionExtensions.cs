@@ -4,9 +4,11 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using GALREVAN.Framework.Entities.Enums;
+using GALREVAN.NewsMng.Business;
 using GALREVAN.RoyaltyFundsMng.Business.ExportService;
 using GALREVAN.RoyaltyFundsMng.Business.Implementation;
 using GALREVAN.RoyaltyFundsMng.Business.ImportRoyaltyStandardService;
+using GALREVAN.RoyaltyFundsMng.Business.Interceptors;
 using GALREVAN.RoyaltyFundsMng.Business.Interfaces;
 using GALREVAN.RoyaltyFundsMng.Business.Models;
 using GALREVAN.RoyaltyFundsMng.Business.ModelFactories;
@@ -34,6 +36,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business
             services.AddScoped<IRoyaltyFundDetailService, RoyaltyFundDetailService>();
             services.AddScoped<IRoyaltyFundDetailRepository, RoyaltyFundDetailRepository>();
             services.AddScoped<IRoyaltyFundModelFactory, RoyaltyFundModelFactory>();
+            services.AddScoped<IArticleAfterSavedInterceptor, ArticleRoyaltyFundAfterSavedInterceptor>();
 
             services.AddScoped<IRoyaltyFundDetailModelFactory, RoyaltyFundDetailFactoryModel>();
             return services;

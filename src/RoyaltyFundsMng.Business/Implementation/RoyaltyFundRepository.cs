@@ -181,7 +181,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
                     current.ArticlePublishOnDate = royaltyFund.ArticlePublishOnDate;
                     current.ArticlePublishStartDate = royaltyFund.ArticlePublishStartDate;
                     // Total
-                    current.ArticlePublishStartDate = royaltyFund.ArticlePublishStartDate;
+                    current.ArticlePublishEndDate = royaltyFund.ArticlePublishEndDate;
                     current.TotalRoyaltyCoefficient = royaltyFund.TotalRoyaltyCoefficient;
                     current.TotalAmount = royaltyFund.TotalAmount;
                     current.Status = royaltyFund.Status;
