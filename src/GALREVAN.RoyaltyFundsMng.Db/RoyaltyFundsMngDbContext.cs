@@ -15,7 +15,7 @@ namespace GALREVAN.RoyaltyFundsMng.Db
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             // The author of a detail stands in its own columns, so that queries reach its fields
-            modelBuilder.Entity<RoyaltyFundDetailEntity>().OwnsOne(x => x.Author);
+            modelBuilder.Entity<RoyaltyFundDetailEntity>().ComplexProperty(x => x.Author);
         }
     }
 }
