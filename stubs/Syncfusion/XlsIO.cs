@@ -75,7 +75,10 @@ namespace Syncfusion.XlsIO
 
         public Workbook(Stream stream)
         {
-            _workbook = new XLWorkbook(stream);
+            // ClosedXML reads from its stream until it saves: it gets a copy, so that the caller may close its own
+            var copy = new MemoryStream();
+            stream.CopyTo(copy);
+            _workbook = new XLWorkbook(copy);
         }
 
         public IWorksheet GetWorksheet(int index) => new Worksheet(_workbook.Worksheet(index + 1));
