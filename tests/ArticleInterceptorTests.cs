@@ -1,12 +1,11 @@
-using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Entities.Enums;
 using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.NewsMng.Business.Models;
-using GALREVAN.Portal.Common;
 using GALREVAN.RoyaltyFundsMng.Business.Interfaces;
 using GALREVAN.RoyaltyFundsMng.Business.Models;
 using GALREVAN.RoyaltyFundsMng.Example;
+using static GALREVAN.RoyaltyFundsMng.Tests.TestData;
 
 namespace GALREVAN.RoyaltyFundsMng.Tests
 {
@@ -15,8 +14,6 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
     /// </summary>
     public class ArticleInterceptorTests
     {
-        private static readonly RequestUser Actor = new RequestUser { UserId = Guid.NewGuid() };
-
         [Fact]
         public async Task PublishedArticle_GetsAnIncompleteFund()
         {
@@ -103,7 +100,7 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
             MainCategoryName = "Thời sự",
             StorylineType = Guid.NewGuid(),
             StorylineTypeName = "Tin tức",
-            Authors = new[] { new Author { AuthorId = Guid.NewGuid(), AuthorName = "Nguyễn Văn An", AuthorPseudonym = "An Nguyên" } },
+            Authors = new[] { An },
             PublishStartDate = new DateTime(2026, 12, 1, 8, 0, 0),
             PublishOnDate = new DateTime(2026, 12, 1, 8, 0, 0),
             PublishEndDate = new DateTime(2027, 12, 1, 8, 0, 0)
