@@ -19,6 +19,7 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
         {
             using var host = await StartAsync();
             var article = Article(true);
+            article.MetadataContentObj = new List<MetadataValue> { new MetadataValue { FieldName = "Source", FieldValues = "TTXVN" } };
 
             await RoyaltyFundsHost.SaveArticleAsync(host.App.Services, TestHost.ApplicationId, article, Actor);
 

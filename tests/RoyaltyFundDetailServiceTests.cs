@@ -20,7 +20,7 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
             var saved = (await host.Get<IRoyaltyFundDetailService>().SaveAsync(App, new[]
             {
                 Detail("Khánh thành cầu mới", x => { x.DepartmentGroupId = group; x.ParentStatusObj = StatusEnum.Locked; }),
-                Detail("Mùa lúa chín", x => { x.Author = Binh; x.RoyaltyTypeName = "Ảnh"; x.StandardRoyaltyTypeId = standard; }),
+                Detail("Mùa lúa chín", x => { x.Author = Binh; x.LastModifiedOnDate = new DateTime(2026, 12, 2); x.RoyaltyTypeName = "Ảnh"; x.StandardRoyaltyTypeId = standard; }),
                 Detail("Giá vàng hôm nay", x => { x.ParentId = Guid.NewGuid(); x.ArticleType = "video"; x.CreatedOnDate = new DateTime(2026, 11, 1); })
             }, Actor.UserId)).ToList();
             var service = host.Get<IRoyaltyFundDetailService>();
@@ -46,6 +46,7 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
 
             var page = await service.GetAllAsync(App, new RoyaltyFundDetailQueryModel { PageSize = 2, CurrentPage = 2, Sort = "ArticleTitle" });
             Assert.Equal((3, 2, "Mùa lúa chín"), (page.TotalRecords, page.TotalPages, Assert.Single(page.Content).ArticleTitle));
+            Assert.Equal("Mùa lúa chín", Assert.Single((await host.Get<IRoyaltyFundDetailService>().GetAllAsync(App, new RoyaltyFundDetailQueryModel { PageSize = 1 })).Content).ArticleTitle);
             Assert.Equal(2, (await host.Get<IRoyaltyFundDetailService>().ListAllAsync(App, new RoyaltyFundDetailQueryModel { ParentId = Fund })).Count());
             Assert.Equal(2, (await host.Get<IRoyaltyFundDetailService>().ListByParentId(App, Fund)).Count);
             Assert.Equal("Trần Thị Bình", (await host.Get<IRoyaltyFundDetailService>().FindAsync(App, saved[1].Id)).Author.AuthorName);

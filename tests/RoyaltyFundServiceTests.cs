@@ -50,6 +50,8 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
             Assert.Equal(2, page.Content.First().TotalRoyaltyCoefficient);
             Assert.Equal(200000, page.Content.First().TotalAmount);
             Assert.Null(page.Content.First().RoyaltyFundDetails);
+            var latest = await host.Get<IRoyaltyFundService>().GetAllAsync(App, new RoyaltyFundQueryModel { PageSize = 1 });
+            Assert.Equal("Khánh thành cầu mới", Assert.Single(latest.Content).ArticleTitle);
 
             var withDetails = await host.Get<IRoyaltyFundService>().ListAllAsync(App, new RoyaltyFundQueryModel { GetDetails = true, ListId = new() { first.Id } });
             Assert.Equal(2, Assert.Single(Assert.Single(withDetails).RoyaltyFundDetails).RoyaltyCoefficient);
@@ -133,14 +135,19 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
         }
 
         [Fact]
-        public async Task DeleteDetail_ComputesTheTotalsAgain()
+        public async Task DeleteDetail_ComputesTheTotalsAgain_OnlyForItsCreatorAndItsFund()
         {
             using var host = new TestHost();
             var fund = await SaveFundAsync(host, "Khánh thành cầu mới");
             var news = Guid.NewGuid();
             await SaveDetailAsync(host, fund.Id, news, 1);
             var latest = await SaveDetailAsync(host, fund.Id, news, 2);
+            var otherFund = await SaveFundAsync(host, "Mùa lúa chín");
 
+            Task Delete(Guid fundId, RequestUser actor) => host.Get<IRoyaltyFundService>().DeleteDetailAsync(App, fundId, latest.Id, actor);
+            Assert.Equal("NotPermitDeleteRoyaltyFundDetail", (await Assert.ThrowsAsync<ArgumentException>(() => Delete(fund.Id, new RequestUser { UserId = Guid.NewGuid() }))).Message);
+            Assert.Equal("RoyaltyFundDetailNotFound", (await Assert.ThrowsAsync<ArgumentException>(() => Delete(otherFund.Id, Actor))).Message);
+            Assert.NotNull(await host.Get<IRoyaltyFundService>().GetDetailAsync(App, fund.Id, latest.Id));
             var left = await host.Get<IRoyaltyFundService>().DeleteDetailAsync(App, fund.Id, latest.Id, Actor);
             var found = await host.Get<IRoyaltyFundService>().FindAsync(App, fund.Id);
 
@@ -163,10 +170,12 @@ namespace GALREVAN.RoyaltyFundsMng.Tests
             articles.PageViews[fund.ArticleId] = 1234;
 
             var statistics = await host.Get<IRoyaltyFundService>().GetAllDetailAsync(App, new RoyaltyFundQueryModel());
+            var firstPage = await host.Get<IRoyaltyFundService>().GetAllDetailAsync(App, new RoyaltyFundQueryModel { PageSize = 1 });
             var inGroup = await host.Get<IRoyaltyFundService>().GetAllDetailAsync(App, new RoyaltyFundQueryModel { DepartmentGroupId = other.DepartmentGroupId });
 
             var row = Assert.Single(statistics.Content);
-            Assert.Equal("Nguyễn Văn An', 'Trần Thị Bình", row.Author);
+            Assert.Equal("Nguyễn Văn An, Trần Thị Bình", row.Author);
+            Assert.Equal((2, 2, 1), (firstPage.TotalRecords, firstPage.TotalPages, firstPage.NumberOfRecords));
             Assert.Equal(1234, row.ViewCount);
             Assert.Equal(5, row.TotalCoefficient);
             Assert.Equal(new double?[] { 2, 3, null }, row.RoyaltyTypeStatics.Select(x => x.CoefficientValue));

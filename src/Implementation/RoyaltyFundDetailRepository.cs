@@ -62,7 +62,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
 
             if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("-LastModifiedOnDate"))
             {
-                query = query.OrderBy(x => x.LastModifiedOnDate);
+                query = query.OrderByDescending(x => x.LastModifiedOnDate);
             }
             else
             {

@@ -26,7 +26,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
             string webRootPath = _environment.WebRootPath;
             string relativePathTemplate = Path.Combine("ExcelTemplate", "ExportRoyaltyFundsStatisticsForStandardRoyalty.xlsx");
             string templateFile = Path.Combine(webRootPath, relativePathTemplate);
-            string vituralFile = Path.Combine(webRootPath, "ExcelTemplate", $"Virtual_ExportRoyaltyFundsStatisticsForStandardRoyalty.xlsx");
+            string vituralFile = Path.Combine(webRootPath, "ExcelTemplate", $"Virtual_{Guid.NewGuid()}_ExportRoyaltyFundsStatisticsForStandardRoyalty.xlsx");
 
             ExcelFileHandler excelFileHandler = null;
             try
@@ -82,7 +82,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
                 worksheetStatistics.Range[$"B{row}"].CellStyle = StyleDataRowCenter;
 
                 // AUTHOR NAME
-                worksheetStatistics.Range[$"C{row}"].Text = royaltyFundDetailResponeModelItems[i]?.Author.AuthorName ?? string.Empty;
+                worksheetStatistics.Range[$"C{row}"].Text = royaltyFundDetailResponeModelItems[i]?.Author?.AuthorName ?? string.Empty;
                 worksheetStatistics.Range[$"C{row}"].CellStyle = StyleDataRowLeft;
 
                 // DATE CALCULATED

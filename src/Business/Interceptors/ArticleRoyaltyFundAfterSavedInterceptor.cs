@@ -49,7 +49,7 @@ public class ArticleRoyaltyFundAfterSavedInterceptor : IArticleAfterSavedInterce
         var existedRoyaltyFund = await _royaltyFundService.FindByArticleAsync(applicationId, articleBaseModel.Id);
 
         bool isHotFix = articleBaseModel.MetadataContentObj != null && articleBaseModel.MetadataContentObj.Any()
-                && bool.Parse(articleBaseModel.MetadataContentObj.GetMetaFieldValue(nameof(RoyaltyFundEntity.IsHotFixed)));
+                && bool.TryParse(articleBaseModel.MetadataContentObj.GetMetaFieldValue(nameof(RoyaltyFundEntity.IsHotFixed)), out var isHotFixed) && isHotFixed;
 
         var royaltyFundUpdateRequestModel = new RoyaltyFundUpdateRequestModel
         {

@@ -62,7 +62,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
             string orderBy = string.Empty;
             if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("-LastModifiedOnDate"))
             {
-                query = query.OrderBy(x => x.LastModifiedOnDate);
+                query = query.OrderByDescending(x => x.LastModifiedOnDate);
             }
             else
             {
@@ -255,6 +255,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
                     isCreated = true;
                     entity.ApplicationId = applicationId;
                     entity.Id = model.Id;
+                    entity.CreateTracking(actorId);
                 }
 
                 // Basic information

@@ -150,7 +150,8 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
                 CurrentPage = pagi.CurrentPage,
                 PageSize = pagi.PageSize,
                 TotalPages = pagi.TotalPages,
-                TotalRecords = result.Count()
+                TotalRecords = pagi.TotalRecords,
+                NumberOfRecords = result.Count()
             };
             resultPagi.Content = await _royaltyFundFactory.MappingViewForRoyaltyFundDetail(result, articlePageViews);
             return resultPagi;
@@ -167,7 +168,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
             royaltyFundDetailResponeModel.MainCategoryName = royaltyFundEntity.ArticleMainCategoryName;
             royaltyFundDetailResponeModel.ArticleId = royaltyFundEntity.ArticleId;
             royaltyFundDetailResponeModel.ArticleTitle = royaltyFundEntity.ArticleTitle;
-            royaltyFundDetailResponeModel.Author = string.Join("', '",
+            royaltyFundDetailResponeModel.Author = string.Join(", ",
                 royaltyFundEntity.ArticleAuthors.Select(x => x.AuthorName).ToList());
             royaltyFundDetailResponeModel.PublishStartDate = royaltyFundEntity.ArticlePublishStartDate;
 
@@ -369,6 +370,17 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
             if (exist == null)
             {
                 throw new ArgumentException("RoyaltyFundNotFound");
+            }
+
+            var getDetail = exist.RoyaltyFundDetails?.FirstOrDefault(x => x.Id == royaltyFundDetailId);
+            if (getDetail == null)
+            {
+                throw new ArgumentException("RoyaltyFundDetailNotFound");
+            }
+
+            if (getDetail.CreatedByUserId != actor.UserId)
+            {
+                throw new ArgumentException("NotPermitDeleteRoyaltyFundDetail");
             }
 
             await _royaltyFundDetailRepository.DeleteAsync(applicationId, royaltyFundDetailId);

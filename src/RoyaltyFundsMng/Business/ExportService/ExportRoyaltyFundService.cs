@@ -38,7 +38,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
             string rootPath = _environment.WebRootPath;
             string excelTemplatePath = "ExcelTemplate";
             var templateFile = Path.Combine(rootPath, excelTemplatePath, "ExportRoyaltyFunds.xlsx");
-            var vituralFile = Path.Combine(rootPath, excelTemplatePath, "Virtual_ExportRoyaltyFunds.xlsx");
+            var vituralFile = Path.Combine(rootPath, excelTemplatePath, $"Virtual_{Guid.NewGuid()}_ExportRoyaltyFunds.xlsx");
 
 
             ExcelFileHandler? handler = null;
@@ -78,7 +78,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
             string rootPath = _environment.WebRootPath;
             string excelTemplatePath = "ExcelTemplate";
             var templateFile = Path.Combine(rootPath, excelTemplatePath, "ExportRoyaltyFundsStatistics.xlsx");
-            var vituralFile = Path.Combine(rootPath, excelTemplatePath, "Virtual_ExportRoyaltyFundsStatistics.xlsx");
+            var vituralFile = Path.Combine(rootPath, excelTemplatePath, $"Virtual_{Guid.NewGuid()}_ExportRoyaltyFundsStatistics.xlsx");
 
             if (Directory.Exists(vituralFile))
             {
@@ -120,7 +120,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
             string rootPath = _environment.WebRootPath;
             string excelTemplatePath = "ExcelTemplate";
             var templateFile = Path.Combine(rootPath, excelTemplatePath, "ExportRoyaltyFundsStatisticsDate.xlsx");
-            var vituralFile = Path.Combine(rootPath, excelTemplatePath, "Virtual_ExportRoyaltyFundsStatisticsDate.xlsx");
+            var vituralFile = Path.Combine(rootPath, excelTemplatePath, $"Virtual_{Guid.NewGuid()}_ExportRoyaltyFundsStatisticsDate.xlsx");
 
 
             ExcelFileHandler? handler = null;
@@ -218,7 +218,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
             int startChar = 'I';
             foreach (var item in typeScoring)
             {
-                char col = (char)startChar;
+                var col = ColumnName(startChar);
                 worksheet.Range[$"{col}{indexRowHeader}"].Text = item.DisplayName;
                 worksheet.Range[$"{col}{indexRowHeader}"].CellStyle = styleCenter;
                 worksheet.Range[$"{col}{indexRowHeader}"].CellStyle.Color = Color.Yellow;
@@ -262,7 +262,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
                 int typeChar = 'I';
                 foreach (var item in royaltyFunds[i].RoyaltyTypeStatics)
                 {
-                    var col = (char)typeChar;
+                    var col = ColumnName(typeChar);
                     worksheet.Range[$"{col}{indexRow}"].Text = item.CoefficientValue?.ToString() ?? "0";
                     worksheet.Range[$"{col}{indexRow}"].CellStyle = styleCenter;
                     typeChar++;
@@ -297,7 +297,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
             int startChar = 'F';
             foreach (var item in typeScoring)
             {
-                char col = (char)startChar;
+                var col = ColumnName(startChar);
                 worksheet.Range[$"{col}{indexRowHeader}"].Text = item.DisplayName ?? string.Empty;
                 worksheet.Range[$"{col}{indexRowHeader}"].CellStyle = styleCenter;
                 worksheet.Range[$"{col}{indexRowHeader}"].CellStyle.Color = Color.Yellow;
@@ -336,7 +336,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
                 int typeChar = 'F';
                 foreach (var item in royaltyFunds[i].RoyaltyTypeStatics)
                 {
-                    var col = (char)typeChar;
+                    var col = ColumnName(typeChar);
                     worksheet.Range[$"{col}{indexRow}"].Text = item.CoefficientValue?.ToString() ?? "0";
                     worksheet.Range[$"{col}{indexRow}"].CellStyle = styleCenter;
                     typeChar++;
@@ -347,6 +347,13 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ExportService
             }
         }
 
+
+        /// <summary>
+        /// Name of the column that the letter counts up to, going on past Z with AA, AB, ...
+        /// </summary>
+        private static string ColumnName(int column) => column > 'Z'
+            ? $"{ColumnName('A' - 1 + (column - 'A') / 26)}{(char)('A' + (column - 'A') % 26)}"
+            : ((char)column).ToString();
 
         /// <summary>
         ///  Get Royalty fund Records

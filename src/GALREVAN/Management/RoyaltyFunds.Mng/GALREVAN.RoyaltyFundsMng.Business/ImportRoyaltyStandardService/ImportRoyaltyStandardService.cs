@@ -107,8 +107,8 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ImportRoyaltyStandardService
                             continue;
                         }
 
-                        float lowestCoefficient = float.Parse(worksheet.Range[$"C{line}"]?.Value ?? "0");
-                        float highestCoefficient = float.Parse(worksheet.Range[$"D{line}"]?.Value ?? "0");
+                        float lowestCoefficient = float.Parse(worksheet.Range[$"C{line}"]?.Value is { Length: > 0 } lowest ? lowest : "0");
+                        float highestCoefficient = float.Parse(worksheet.Range[$"D{line}"]?.Value is { Length: > 0 } highest ? highest : "0");
                         float minCoefficient = lowestCoefficient * baseSalaryValue * baseSalaryPercentValue;
                         float maxCoefficient = highestCoefficient * baseSalaryValue * baseSalaryPercentValue;
 
@@ -173,7 +173,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ImportRoyaltyStandardService
             var path = _environment.WebRootPath;
             var relative = "ExcelTemplate";
             var filename = Path.Combine(path, relative, "Template_Import_HeSo_NhuanBut.xlsx");
-            var vituralFile = Path.Combine(path, relative, "Virtual_Template_Import_HeSo_NhuanBut.xlsx");
+            var vituralFile = Path.Combine(path, relative, $"Virtual_{Guid.NewGuid()}_Template_Import_HeSo_NhuanBut.xlsx");
 
             ExcelFileHandler handler = null;
             try
