@@ -38,7 +38,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business
             services.AddScoped<IRoyaltyFundModelFactory, RoyaltyFundModelFactory>();
             services.AddScoped<IArticleAfterSavedInterceptor, ArticleRoyaltyFundAfterSavedInterceptor>();
 
-            services.AddScoped<IRoyaltyFundDetailModelFactory, RoyaltyFundDetailFactoryModel>();
+            services.AddScoped<IRoyaltyFundDetailModelFactory, RoyaltyFundDetailModelFactory>();
             return services;
         }
       

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace GALREVAN.RoyaltyFundsMng.Business.ModelFactories
 {
-    public class RoyaltyFundDetailFactoryModel : IRoyaltyFundDetailModelFactory
+    public class RoyaltyFundDetailModelFactory : IRoyaltyFundDetailModelFactory
     {
         public Task<RoyaltyFundDetailResponeModel> ConvertToResModel(RoyaltyFundDetailEntity model)
         {
