@@ -312,7 +312,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
 
                 if (model.StatusObj.HasValue)
                 {
-                    entity.StatusObj = model.StatusObj.Value; ;
+                    entity.StatusObj = model.StatusObj.Value;
                 }
 
                 // Metadata
@@ -324,7 +324,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
 
                 if (!string.IsNullOrWhiteSpace(model.MetaContentType))
                 {
-                    entity.MetaContentType = model.MetaContentType; ;
+                    entity.MetaContentType = model.MetaContentType;
                 }
 
                 entity.UpdateTracking(actorId);
@@ -421,7 +421,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.Implementation
                 query = query.Where(q => q.ArticleAuthorJsons.Contains(queryModel.Author));
             }
 
-            if (!string.IsNullOrEmpty(queryModel.ArticleType) && !string.IsNullOrEmpty(queryModel.ArticleType))
+            if (!string.IsNullOrEmpty(queryModel.ArticleType))
             {
                 query = query.Where(q => q.ArticleType == queryModel.ArticleType);
             }

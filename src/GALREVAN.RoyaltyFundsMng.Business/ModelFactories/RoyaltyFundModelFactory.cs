@@ -128,7 +128,7 @@ namespace GALREVAN.RoyaltyFundsMng.Business.ModelFactories
                     ViewCount = b != null ? b.PageView : 0,
                     ArticleTitle = a.a.ArticleTitle,
                     Author = a.a.Author,
-                    PublishStartDate = a.a.PublishStartDate ?? null,
+                    PublishStartDate = a.a.PublishStartDate,
                     Description = a.a.Description,
                     TotalAmount = a.a.TotalAmount,
                     RoyaltyTypeStatics = a.a.RoyaltyTypeStatics,
